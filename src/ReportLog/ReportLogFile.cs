@@ -1,0 +1,18 @@
+using System;
+using Logging;
+using System.Runtime.CompilerServices;
+
+namespace ReportLog
+{
+    /// <summary>
+    /// Plain LogFile with no extra behaviour. It exists only as a separate type.
+    /// </summary>
+    internal class ReportLogFile : Logging.LogFile
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)] //禁止内联
+        public ReportLogFile(string dir, string filename) : base(dir, filename)
+        {
+            Console.WriteLine();
+        }
+    }
+}
