@@ -51,7 +51,7 @@ namespace CombineFirmwareUpdate
         private string strFwVerReceiver = "";
         private int hidDeviceReceiverCount = 1;
 
-        private FeatureReportTransfer.FeatureReportSender criTool = new FeatureReportTransfer.FeatureReportSender();
+        private HidDeviceControl.FeatureReportSender criTool = new HidDeviceControl.FeatureReportSender();
 
         private string strConfigFold = AppDomain.CurrentDomain.BaseDirectory + "Config\\";
 
@@ -919,7 +919,7 @@ namespace CombineFirmwareUpdate
             readBuff[3] = 0x00; // DEV_ID
             readBuff[4] = 0x04;
             readBuff[6] = 0x8A;
-            returnResult = criTool.anIXtKfETH(targetDevMouse, readBuff, buff, "SetFeature", 3, timeout, 3, false);
+            returnResult = criTool.SendCommand(targetDevMouse, readBuff, buff, "SetFeature", 3, timeout, 3, false);
 
             // If the mouse read fails, the method returns with the buttons still disabled and the
             // wait text still shown.
@@ -945,7 +945,7 @@ namespace CombineFirmwareUpdate
                 // SpinUntil with a predicate that is always false simply waits the full 50 ms
                 // between commands.
                 SpinWait.SpinUntil(() => false, 50);
-                returnResult = criTool.anIXtKfETH(target4KDongle, readBuff, buff, "SetFeature", 3, timeout, 3, false);
+                returnResult = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 3, timeout, 3, false);
 
                 // While this is false, OnDeviceNotifyEvent ignores plug events, so the dongle's
                 // reset and re-enumeration do not trigger a panel refresh in the middle of
@@ -962,7 +962,7 @@ namespace CombineFirmwareUpdate
                 readBuff[7] = 0xC0;     //CMD_RESET
                 // The reset makes the dongle disappear. The handle is cleared, and the loop below
                 // polls until it can be opened again.
-                returnResult = criTool.anIXtKfETH(target4KDongle, readBuff, buff, "SetFeature", 1, timeout, 1, false);
+                returnResult = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 1, timeout, 1, false);
 
                 target4KDongle = null;
                 var sw = new Stopwatch();
@@ -2246,7 +2246,7 @@ namespace CombineFirmwareUpdate
                 readBuff[3] = deviceID; // DEV_ID
                 readBuff[4] = 0x03;
                 readBuff[6] = 0x81; // VERSION_INQUIRE
-                returnResult = criTool.anIXtKfETH(targetDev, readBuff, buff, "SetFeature", 1, timeout, 3, false);
+                returnResult = criTool.SendCommand(targetDev, readBuff, buff, "SetFeature", 1, timeout, 3, false);
                 string strData = "";
                 if (returnResult)
                 {
