@@ -2266,8 +2266,8 @@ namespace CombineFirmwareUpdate
         }
 
         /// <summary>
-        /// While the updater is running, EN and CN users are asked to confirm closing.
-        /// Environment.Exit is then reached in every case.
+        /// While the updater is running, EN and CN users are asked to confirm closing. Cancel keeps
+        /// the window open; otherwise Environment.Exit ends the program.
         /// </summary>
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -2300,7 +2300,8 @@ namespace CombineFirmwareUpdate
                 }
                 
             }
-            Environment.Exit(0);
+            if (!e.Cancel)
+                Environment.Exit(0);
         }
 
         private void Form1_Shown(object sender, EventArgs e)
