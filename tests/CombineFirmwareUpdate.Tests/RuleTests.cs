@@ -34,7 +34,8 @@ namespace CombineFirmwareUpdate.Tests
             App.Fresh();
             Lang.IniLanguageData.getInstance();
 
-            Assert.Equal(new[] { true, true, false, false }, new[] { "CN", "EN", "JP", "KR" }.Select(Lang.IniLanguageData.IsExistLanguageSection));
+            Lang.IniLanguageData.myIniData["App"]["Language"] = "0,1,0,1";
+            Assert.Equal(new[] { false, true, false, true }, new[] { "CN", "EN", "JP", "KR" }.Select(Lang.IniLanguageData.IsExistLanguageSection));
 
             Lang.IniLanguageData.myIniData["App"]["Language"] = "";
             Assert.True(Lang.IniLanguageData.IsExistLanguageSection("KR"));
@@ -48,7 +49,7 @@ namespace CombineFirmwareUpdate.Tests
             form.nLastPer = 0;
             form.bVerify = false;
 
-            Assert.True(form.CheckLastPer(2 | 1, 10));
+            Assert.True(form.CheckLastPer(2, 10));
             Assert.False(form.CheckLastPer(1, 50));
             Assert.False(form.bVerify);
             Assert.False(form.CheckLastPer(0, 51));
