@@ -109,7 +109,7 @@ namespace CombineFirmwareUpdate.Tests
                 }
             });
 
-            form.DeviceArrive("ABCD", "5679");
+            form.DeviceArrive("1234", "ABCD");
             Assert.All(panels, panel => Assert.Equal("as before", App.Ui(() => panel.lbUpdateMsg.Text)));
 
             form.DeviceArrive("1234", "5679");
