@@ -59,6 +59,14 @@ namespace Sunny.UI
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);
         }
 
+        protected override void OnFontChanged(System.EventArgs e)
+        {
+            base.OnFontChanged(e);
+            // Mono's list leaves out a line that does not fit its item whole, and a fallback font
+            // for Chinese is taller than the item height Mono takes from the font.
+            ItemHeight = Font.Height * 5 / 4;
+        }
+
         public new UIDropDownStyle DropDownStyle
         {
             get { return base.DropDownStyle == ComboBoxStyle.DropDownList ? UIDropDownStyle.DropDownList : UIDropDownStyle.DropDown; }
