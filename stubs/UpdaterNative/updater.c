@@ -81,9 +81,13 @@ void melradex_load_updater(const char *path)
     char here[4096];
     char program[4096 + 16];
     char *argv[] = { "FirmwareUpdate", NULL };
+    char *separator;
 
     melradex_unload_updater();
     snprintf(updater_path, sizeof(updater_path), "%s", path ? path : "");
+    /* The form builds the path Windows-style (Config\<updater>.exe). */
+    for (separator = strchr(updater_path, '\\'); separator; separator = strchr(separator, '\\'))
+        *separator = '/';
     last_per = 0;
     last_result = 0;
 
