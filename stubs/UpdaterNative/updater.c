@@ -88,8 +88,6 @@ void melradex_load_updater(const char *path)
     /* The form builds the path Windows-style (Config\<updater>.exe). */
     for (separator = strchr(updater_path, '\\'); separator; separator = strchr(separator, '\\'))
         *separator = '/';
-    last_per = 0;
-    last_result = 0;
 
     if (!dladdr((void *)melradex_load_updater, &self) || !self.dli_fname)
         return;
