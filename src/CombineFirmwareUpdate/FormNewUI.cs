@@ -511,7 +511,8 @@ namespace CombineFirmwareUpdate
         /// panel. The grandparent name chooses the device: "MS" for the mouse, "4K" for the 4K
         /// receiver, "1K" for the 1K receiver. Returns true if the device was found. bNeedUpdate is
         /// true only when the read version differs from the expected one. Only CN and EN produce
-        /// the status and result text. For other languages, only the plain version line is set.
+        /// the status and result text. For other languages, only the plain version line is set,
+        /// and bNeedUpdate and the Update button follow the same rule.
         /// </summary>
         public bool GetFw(UIMarkLabel label, ref string fwVer, ref bool bNeedUpdate, bool bUpdaterMsgReset = true,bool bUpdateResultText = true)
         {
@@ -728,6 +729,13 @@ namespace CombineFirmwareUpdate
                             bNeedUpdate = true;
                         }
                     }
+                }
+                else
+                {
+                    bNeedUpdate = fw != targetFw;
+                    label.Parent.Controls["btnUpdater"].Enabled = bNeedUpdate;
+                    label.Parent.Controls["lbPer"].Visible = bNeedUpdate;
+                    label.Parent.Controls["pgPanel"].Visible = bNeedUpdate;
                 }
 
                 return true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using HidSharp;
 
 namespace CombineFirmwareUpdate.Tests
@@ -88,6 +89,31 @@ namespace CombineFirmwareUpdate.Tests
 
             public override int ReadTimeout { get; set; }
             public override int WriteTimeout { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// A device list that holds only the given devices: it is HidSharp's local list, where the
+    /// form looks for its devices, until it is disposed.
+    /// </summary>
+    internal class FakeDeviceList : DeviceList, IDisposable
+    {
+        private static readonly MethodInfo setLocal = typeof(DeviceList).GetProperty("Local").GetSetMethod(true);
+        private readonly DeviceList previous = Local;
+        private readonly Device[] devices;
+
+        public FakeDeviceList(params Device[] devices)
+        {
+            this.devices = devices;
+            setLocal.Invoke(null, new object[] { this });
+        }
+
+        public override IEnumerable<Device> GetAllDevices() { return devices; }
+        public override bool AreDriversBeingInstalled { get { return false; } }
+
+        public void Dispose()
+        {
+            setLocal.Invoke(null, new object[] { previous });
         }
     }
 }

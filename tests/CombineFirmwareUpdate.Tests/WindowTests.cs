@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -91,6 +92,42 @@ namespace CombineFirmwareUpdate.Tests
 
                 Assert.False(found);
                 Assert.Equal(language[1], App.Ui(() => mouse.lbUpdateMsg.Text));
+                Assert.False(App.Ui(() => mouse.btnUpdater.Enabled));
+            }
+        }
+
+        [Fact]
+        public void ReadingTheMouseAsksForAnUpdateOnlyWhenItsVersionDiffersInEachLanguage()
+        {
+            FormNewUI form = App.Start(App.MouseUpdater);
+            var mouse = App.Find<UCUpdateItem>(form, "ucUpdateItemMS");
+            int minor = 4;
+            var device = new FakeHidDevice(65, request => FakeHidDevice.Reply(65, 1, 0xA1, 8, 1, 9, minor));
+            App.Ui(() =>
+            {
+                var ini = Lang.IniLanguageData.myIniData;
+                ini.Sections.AddSection("JP");
+                ini["JP"].Merge(ini["EN"]);
+            });
+            Func<string, bool> read = language => App.Ui(() =>
+            {
+                Lang.IniLanguageData.setInstance(language);
+                mouse.btnUpdater.Enabled = !mouse.btnUpdater.Enabled;
+                string fw = "";
+                bool needUpdate = false;
+                form.GetFw(mouse.btnGetFWVer, ref fw, ref needUpdate);
+                return needUpdate;
+            });
+
+            using (new FakeDeviceList(device))
+            {
+                foreach (string language in new[] { "EN", "CN", "JP" })
+                {
+                    Assert.True(read(language), language);
+                    Assert.True(App.Ui(() => mouse.btnUpdater.Enabled), language);
+                }
+                minor = 5;
+                Assert.False(read("JP"));
                 Assert.False(App.Ui(() => mouse.btnUpdater.Enabled));
             }
         }
