@@ -295,6 +295,8 @@ namespace CombineFirmwareUpdate
                     if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Config\\Device.png"))
                     {
                         Bitmap image = new Bitmap(AppDomain.CurrentDomain.BaseDirectory + "Config\\Device.png");
+                        if (ucUpdateItemMouse.BackgroundImage != null)
+                            ucUpdateItemMouse.BackgroundImage.Dispose();
                         ucUpdateItemMouse.BackgroundImage = image;
                     }
                 }
@@ -316,6 +318,8 @@ namespace CombineFirmwareUpdate
                     if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Config\\4KReceiver.png"))
                     {
                         Bitmap image = new Bitmap(AppDomain.CurrentDomain.BaseDirectory + "Config\\4KReceiver.png");
+                        if (ucUpdateItem4KDongle.BackgroundImage != null)
+                            ucUpdateItem4KDongle.BackgroundImage.Dispose();
                         ucUpdateItem4KDongle.BackgroundImage = image;
                     }
                 }
@@ -338,6 +342,8 @@ namespace CombineFirmwareUpdate
                     if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Config\\1KReceiver.png"))
                     {
                         Bitmap image = new Bitmap(AppDomain.CurrentDomain.BaseDirectory + "Config\\1KReceiver.png");
+                        if (ucUpdateItem1KReceiver.BackgroundImage != null)
+                            ucUpdateItem1KReceiver.BackgroundImage.Dispose();
                         ucUpdateItem1KReceiver.BackgroundImage = image;
                     }
                 }
@@ -929,8 +935,8 @@ namespace CombineFirmwareUpdate
             readBuff[6] = 0x8A;
             returnResult = criTool.SendCommand(targetDevMouse, readBuff, buff, "SetFeature", 3, timeout, 3, false);
 
-            // If the mouse read fails, the method returns with the buttons still disabled and the
-            // wait text still shown.
+            // If the mouse read fails, the wait text is cleared and the buttons are restored, so
+            // pairing can be tried again.
             if(returnResult)
             {
 
@@ -953,7 +959,7 @@ namespace CombineFirmwareUpdate
                 // SpinUntil with a predicate that is always false simply waits the full 50 ms
                 // between commands.
                 SpinWait.SpinUntil(() => false, 50);
-                returnResult = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 3, timeout, 3, false);
+                bool isIDWritten = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 3, timeout, 3, false);
 
                 // While this is false, OnDeviceNotifyEvent ignores plug events, so the dongle's
                 // reset and re-enumeration do not trigger a panel refresh in the middle of
@@ -996,9 +1002,17 @@ namespace CombineFirmwareUpdate
                 }
 
                 isPairEnable = true;
-                ucPairItem8KDongleAndMouse.lbPairStatus.Text = Lang.IniLanguageData.getInstance().strPairComplete;
+                // Complete is shown only if the dongle took the ID and came back.
+                ucPairItem8KDongleAndMouse.lbPairStatus.Text = isIDWritten && target4KDongle != null ? Lang.IniLanguageData.getInstance().strPairComplete : "";
                 ucPairItem8KDongleAndMouse.lbPairStatus.Refresh();
 
+                ucUpdateItemMouse.btnUpdater.Enabled = isMouseUpdateEnable;
+                ucUpdateItem4KDongle.btnUpdater.Enabled = is4KDongleUpdateEnable;
+                ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
+            }
+            else
+            {
+                ucPairItem8KDongleAndMouse.lbPairStatus.Text = "";
                 ucUpdateItemMouse.btnUpdater.Enabled = isMouseUpdateEnable;
                 ucUpdateItem4KDongle.btnUpdater.Enabled = is4KDongleUpdateEnable;
                 ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
@@ -1078,11 +1092,13 @@ namespace CombineFirmwareUpdate
                 return;
             if (e.EventType == EventType.DeviceArrival)
             {
-                // Setting isDevArrive makes GetTargetDev retry for up to 8 s. The 500 ms sleep
-                // also gives the new device time before any read is attempted.
+                // Setting isDevArrive makes GetTargetDev retry for up to 8 s while this arrival is
+                // read. The 500 ms sleep also gives the new device time before any read is
+                // attempted.
                 isDevArrive = true;
                 Thread.Sleep(500);
                 DeviceArrive(e.Device.IdVendor.ToString("X4"), e.Device.IdProduct.ToString("X4"));
+                isDevArrive = false;
             }
 
             else // Assume EventType.DeviceRemoveComplete
@@ -2171,9 +2187,7 @@ namespace CombineFirmwareUpdate
                                             string info = string.Format("VID_0x{0}  PID_0x{1}  FW_0x{2}  MaxFeatureReportLength_{3}",
                                                 device.VendorID.ToString("X4"), device.ProductID.ToString("X4"), device.ReleaseNumberBcd.ToString("X4"), device.GetMaxFeatureReportLength()
                                                 );
-                                            // This path matches VID and PID as substrings of the
-                                            // formatted info string, not by exact comparison.
-                                            if (info.Contains(vid) && info.Contains(pid))
+                                            if (device.VendorID.ToString("X4") == vid.ToUpper() && device.ProductID.ToString("X4") == pid.ToUpper())
                                             {
 
                                                 Console.WriteLine(info);
