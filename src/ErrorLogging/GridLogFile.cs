@@ -53,8 +53,9 @@ namespace ErrorLogging
                 builder.Clear();
                 for (int j = 1; j < num_cols; j++)
                 {
-                    // A cell with a null Value throws here and aborts the rest of the dump.
-                    builder.Append(dataGridView.Rows[i].Cells[j].Value.ToString()).Append("\t");
+                    // A cell with a null Value, such as one in the blank new-entry row, is written
+                    // empty.
+                    builder.Append(Convert.ToString(dataGridView.Rows[i].Cells[j].Value)).Append("\t");
                 }
                 builder.Append("\n");
                 Write(builder.ToString());

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 using Costura;
 using ErrorLogging;
 using IniParser;
@@ -104,9 +105,15 @@ namespace CombineFirmwareUpdate.Tests
                 Environment.CurrentDirectory = folder;
                 var log = new GridLogFile(".\\Data\\Error\\", "20240101-093015-1234-Error.txt");
                 log.Write("Application_ThreadExceptionboom\r\n");
+                // The grid's blank new-entry row is dumped as empty cells.
+                var grid = new DataGridView();
+                grid.Columns.Add("a", "A");
+                grid.Columns.Add("b", "B");
+                grid.Rows.Add("1", "2");
+                log.WriteDataGridView(grid);
                 log.Close();
 
-                Assert.Equal("Application_ThreadExceptionboom\r\n", File.ReadAllText(Path.Combine(folder, "Data", "Error", "20240101-093015-1234-Error.txt")));
+                Assert.Equal("Application_ThreadExceptionboom\r\nB\t\n2\t\n\t\n", File.ReadAllText(Path.Combine(folder, "Data", "Error", "20240101-093015-1234-Error.txt")));
             }
             finally
             {
