@@ -134,9 +134,9 @@ namespace HidDeviceControl
         /// <returns>The result code.</returns>
         public bool WriteReport(HidDevice device, Byte[] request, Byte[] response)
         {
+            HidStream stream = null;
             try
             {
-                HidStream stream;
                 if (device.TryOpen(out stream))
                 {
                     // With RepeatCount 0, which is the constructor default, nothing is written.
@@ -152,6 +152,8 @@ namespace HidDeviceControl
             }
             catch (Exception)
             {
+                if (stream != null)
+                    stream.Close();
                 return false;
             }
             return true;
@@ -167,9 +169,9 @@ namespace HidDeviceControl
         public bool SetFeatureReport(HidDevice device, Byte[] request, Byte[] response, Int32 reportType)
         {
             bool result = false;
+            HidStream stream = null;
             try
             {
-                HidStream stream;
                 if (device.TryOpen(out stream))
                 {
                     // Byte 89 becomes the XOR of bytes 0 to 88, so the request needs at least 90
@@ -214,6 +216,8 @@ namespace HidDeviceControl
             }
             catch (Exception)
             {
+                if (stream != null)
+                    stream.Close();
                 return false;
             }
             return result;
