@@ -71,8 +71,6 @@ namespace Utils
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] public void ReadHidData()
         {
-            ReadDataFromDevice_exitFlag = false;
-            ReadDataFromDevice_TerminatedFlag = false;
             HidStream ntcStream;
             if (hDeviceNTF.TryOpen(out ntcStream))
             {
@@ -129,6 +127,8 @@ namespace Utils
                         break;
                     }
                 }
+                // Closing the stream also ends a read still pending.
+                ntcStream.Close();
             }
             ReadDataFromDevice_TerminatedFlag = true;
         }
@@ -235,9 +235,14 @@ namespace Utils
                 {
 
                     // The thread opens its own stream in ReadHidData; this opened stream only acts
-                    // as a check that the interface can be opened.
+                    // as a check that the interface can be opened, and is closed at once. The
+                    // flags are reset before the thread starts, so a CloseDevice that comes first
+                    // still stops it.
                     if (hDeviceNTF.TryOpen(out hidstreamNTF))
                     {
+                        hidstreamNTF.Close();
+                        ReadDataFromDevice_exitFlag = false;
+                        ReadDataFromDevice_TerminatedFlag = false;
                         Thread thread = new Thread(this.ReadHidData);
                         thread.Start();
                     }
@@ -1386,10 +1391,7 @@ namespace Utils
                                 break;
                             }
                         }
-                        // This exit checks only the acknowledge byte, not the echoed command byte,
-                        // so a round can end on an acknowledged reply whose byte 6 does not match
-                        // buf[6].
-                        if (lod_buf[1] == 0xA1)
+                        if (lod_buf[1] == 0xA1 && lod_buf[6] == buf[6])
                         {
                             break;
                         }

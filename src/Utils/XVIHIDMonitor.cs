@@ -70,8 +70,8 @@ namespace Utils
                 // several HID interfaces is reported once per plug or unplug.
                 if (device.DevicePath.ToUpperInvariant().Contains("MI_02"))
                 {
-                    // The map is rebuilt before lookup so the new parent's key exists; if the
-                    // parent is allowed but absent from the map, the indexer throws.
+                    // The map is rebuilt before lookup so the new parent's key exists: an allowed
+                    // parent has a trusted VID, and so do the devices the map holds.
                     lastDeviceList = GetLocalDeviceList();
                     string parent = GetParentUSB2(device);
                     // An empty parent means the tree walk found no USB ancestor; such devices are
@@ -113,9 +113,8 @@ namespace Utils
         {
             foreach (int vid in trustedVendorIds)
             {
-                // Vendor IDs are matched as four uppercase hex digits anywhere in the ID, e.g.
-                // 0x374a becomes "374A".
-                if (parentUSB.ToUpperInvariant().Contains(vid.ToString("X4")))
+                // Vendor IDs are matched in the ID's VID field, e.g. 0x374a becomes "VID_374A".
+                if (parentUSB.ToUpperInvariant().Contains("VID_" + vid.ToString("X4")))
                 {
                     return true;
                 }
