@@ -1005,18 +1005,15 @@ namespace CombineFirmwareUpdate
                 // Complete is shown only if the dongle took the ID and came back.
                 ucPairItem8KDongleAndMouse.lbPairStatus.Text = isIDWritten && target4KDongle != null ? Lang.IniLanguageData.getInstance().strPairComplete : "";
                 ucPairItem8KDongleAndMouse.lbPairStatus.Refresh();
-
-                ucUpdateItemMouse.btnUpdater.Enabled = isMouseUpdateEnable;
-                ucUpdateItem4KDongle.btnUpdater.Enabled = is4KDongleUpdateEnable;
-                ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
             else
             {
                 ucPairItem8KDongleAndMouse.lbPairStatus.Text = "";
-                ucUpdateItemMouse.btnUpdater.Enabled = isMouseUpdateEnable;
-                ucUpdateItem4KDongle.btnUpdater.Enabled = is4KDongleUpdateEnable;
-                ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
+
+            ucUpdateItemMouse.btnUpdater.Enabled = isMouseUpdateEnable;
+            ucUpdateItem4KDongle.btnUpdater.Enabled = is4KDongleUpdateEnable;
+            ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
         }
 
         /// <summary>
