@@ -112,7 +112,8 @@ namespace CombineFirmwareUpdate.Tests
             Func<string, bool> read = language => App.Ui(() =>
             {
                 Lang.IniLanguageData.setInstance(language);
-                mouse.btnUpdater.Enabled = !mouse.btnUpdater.Enabled;
+                // The button starts the other way round from what the read must leave.
+                mouse.btnUpdater.Enabled = minor == 5;
                 string fw = "";
                 bool needUpdate = false;
                 form.GetFw(mouse.btnGetFWVer, ref fw, ref needUpdate);
