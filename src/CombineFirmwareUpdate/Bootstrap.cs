@@ -14,13 +14,13 @@ namespace CombineFirmwareUpdate
 			Bootstrap.RegisterExceptionHandlers();
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			bool flag;
+			bool createdNew;
 			// The mutex is named by the product name, so only the first copy gets initial
 			// ownership and runs the form; it is held until Run returns and the using block
 			// disposes it.
-			using (new Mutex(true, Application.ProductName, out flag))
+			using (new Mutex(true, Application.ProductName, out createdNew))
 			{
-				if (flag)
+				if (createdNew)
 				{
 					SettingsHolder.Settings.Reload();
 					Application.Run(new FormNewUI());
@@ -44,17 +44,17 @@ namespace CombineFirmwareUpdate
 		private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
 		{
 			Exception exception = e.Exception;
-			GridLogFile cLogTest = null;
+			GridLogFile errorLog = null;
 			// Every error gets its own file named to ten-thousandths of a second, e.g.
 			// 20240101-093015-1234-Error.txt under .\Data\Error\.
-			string format = DateTime.Now.ToLocalTime().ToString("yyyyMMdd-HHmmss-ffff");
-			cLogTest = new GridLogFile(".\\Data\\Error\\", string.Format("{0}-{1}.txt", format, "Error"));
-			cLogTest.Write("Application_ThreadException" + exception.Message + "\r\n");
+			string time = DateTime.Now.ToLocalTime().ToString("yyyyMMdd-HHmmss-ffff");
+			errorLog = new GridLogFile(".\\Data\\Error\\", string.Format("{0}-{1}.txt", time, "Error"));
+			errorLog.Write("Application_ThreadException" + exception.Message + "\r\n");
 			MessageBox.Show(exception.StackTrace);
-			if (cLogTest != null)
+			if (errorLog != null)
 			{
-				cLogTest.Close();
-				cLogTest = null;
+				errorLog.Close();
+				errorLog = null;
 			}
 		}
 
@@ -62,17 +62,17 @@ namespace CombineFirmwareUpdate
 		{
 			// ExceptionObject may not be an Exception, in which case the cast gives null and the
 			// next lines throw.
-			Exception cLogTest = e.ExceptionObject as Exception;
-			GridLogFile cLogTest2 = null;
-			string format = DateTime.Now.ToLocalTime().ToString("yyyyMMdd-HHmmss-ffff");
-			cLogTest2 = new GridLogFile(".\\Data\\Error\\", string.Format("{0}-{1}.txt", format, "Error"));
-			cLogTest2.Write("CurrentDomain_UnhandledException" + cLogTest.Message + "\r\n");
-			cLogTest2.Write("CurrentDomain_UnhandledException StackTrace" + cLogTest.StackTrace + "\r\n");
-			MessageBox.Show(cLogTest.StackTrace);
-			if (cLogTest2 != null)
+			Exception exception = e.ExceptionObject as Exception;
+			GridLogFile errorLog = null;
+			string time = DateTime.Now.ToLocalTime().ToString("yyyyMMdd-HHmmss-ffff");
+			errorLog = new GridLogFile(".\\Data\\Error\\", string.Format("{0}-{1}.txt", time, "Error"));
+			errorLog.Write("CurrentDomain_UnhandledException" + exception.Message + "\r\n");
+			errorLog.Write("CurrentDomain_UnhandledException StackTrace" + exception.StackTrace + "\r\n");
+			MessageBox.Show(exception.StackTrace);
+			if (errorLog != null)
 			{
-				cLogTest2.Close();
-				cLogTest2 = null;
+				errorLog.Close();
+				errorLog = null;
 			}
 		}
 	}
