@@ -107,7 +107,7 @@ namespace FileLogging
                     Console.WriteLine("fullName" + this.fullName);
                 }
                 if (this.writer == null)
-                    this.writer = new StreamWriter((Stream)this.fileStream);
+                    this.writer = new StreamWriter(this.fileStream);
             }
             catch (Exception ex)
             {
@@ -122,14 +122,14 @@ namespace FileLogging
                 if (this.writer != null)
                 {
                     this.writer.Close();
-                    this.writer = (StreamWriter)null;
+                    this.writer = null;
                 }
                 // The writer was closed first because it must flush its buffer into the stream
                 // before the stream closes.
                 if (this.fileStream == null)
                     return;
                 this.fileStream.Close();
-                this.fileStream = (FileStream)null;
+                this.fileStream = null;
             }
             catch (Exception ex)
             {

@@ -90,7 +90,7 @@ namespace HidDeviceControl
 
             if (device == null)
             {
-                return result = false;
+                return false;
             }
             // The mapping has the form "positions;values". Positions are decimal, values are hex,
             // and they pair by index. For example, "1,2;A1,05" sets ReportBuffer[1]=0xA1 and
@@ -235,8 +235,7 @@ namespace HidDeviceControl
             int dpi = 0;
 
             Array.Clear(serialBytes, 0, serialBytes.Length);
-            string key;
-            switch (key = infoType)
+            switch (infoType)
             {
                 case "FW": result = string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", report[7], report[8], report[9], report[10]); break;
                 case "BLFW": result = string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", report[9], report[10], report[11], report[12]); break;

@@ -54,23 +54,23 @@ namespace CombineFirmwareUpdate.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object @object = ResourceManager.GetObject("Device", resourceCulture);
-                return (Bitmap)@object;
+                object obj = ResourceManager.GetObject("Device", resourceCulture);
+                return (Bitmap)obj;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Bitmap HgBgImage()
         {
-            object @object = ResourceManager.GetObject("HG-BG", resourceCulture);
-            return (Bitmap)@object;
+            object obj = ResourceManager.GetObject("HG-BG", resourceCulture);
+            return (Bitmap)obj;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Bitmap HgBg1Image()
         {
-            object @object = ResourceManager.GetObject("HG-BG1", resourceCulture);
-            return (Bitmap)@object;
+            object obj = ResourceManager.GetObject("HG-BG1", resourceCulture);
+            return (Bitmap)obj;
         }
     }
 }
