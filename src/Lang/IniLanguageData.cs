@@ -94,16 +94,16 @@ namespace Lang
                 {
                     // This read of Select is overwritten just below.
                     strLanguage = myIniData["App"]["Select"];
-                    CultureInfo getCurCultureForTest = CultureInfo.CurrentCulture;
-                    Console.WriteLine("CurrentCulture: " + getCurCultureForTest.Name);
-                    Console.WriteLine("CurrentCulture Display Name: " + getCurCultureForTest.DisplayName);
+                    CultureInfo currentCulture = CultureInfo.CurrentCulture;
+                    Console.WriteLine("CurrentCulture: " + currentCulture.Name);
+                    Console.WriteLine("CurrentCulture Display Name: " + currentCulture.DisplayName);
 
                     CultureInfo ui = CultureInfo.InstalledUICulture;
                     Console.WriteLine("InstalledUICulture: " + ui.Name);
                     Console.WriteLine("InstalledUICulture Display Name: " + ui.DisplayName);
 
-                    CultureInfo[] cultureInfor = CultureInfo.GetCultures(CultureTypes.AllCultures);
-                    foreach (var item in cultureInfor)
+                    CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.AllCultures);
+                    foreach (var item in cultures)
                     {
                         Console.WriteLine(item.Name);
                     }
@@ -182,13 +182,13 @@ namespace Lang
         public static bool IsExistLanguageSection(string lan)
         {
             bool bExistLanguageSection = false;
-            string strLanguage = myIniData["App"]["Language"];
+            string strEnabledLanguages = myIniData["App"]["Language"];
             string[] strArray = null;
             int index = 0;
 
             // A missing or empty entry is filled with all enabled and saved to both ini copies,
             // then reloaded.
-            if (string.IsNullOrEmpty(strLanguage))
+            if (string.IsNullOrEmpty(strEnabledLanguages))
             {
                 myIniData["App"]["Language"] = "1,1,1,1";
                 IniParser.FileIniDataParser ini = new IniParser.FileIniDataParser();
@@ -198,9 +198,9 @@ namespace Lang
                 string path = System.AppDomain.CurrentDomain.BaseDirectory + "Config\\" + myIniData["App"]["DefaultUIFolder"] + "\\Language.ini";
                 ini.WriteFile(path, myIniData, Encoding.Unicode);
                 getInstance().GetIniData();
-                strLanguage = myIniData["App"]["Language"];
+                strEnabledLanguages = myIniData["App"]["Language"];
             }
-            strArray = strLanguage.Split(',');
+            strArray = strEnabledLanguages.Split(',');
             switch (lan)
             {
                 case "CN":

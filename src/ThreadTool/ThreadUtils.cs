@@ -111,7 +111,7 @@ namespace ThreadTool
                         }
                     }
                 }
-                catch (Exception err) 
+                catch (Exception) 
                 {
                     
                 }                
@@ -126,7 +126,7 @@ namespace ThreadTool
             return bExitis;
         }
         [MethodImpl(MethodImplOptions.NoInlining)] //禁止内联
-        public static List<string> CmdCallSilient(string p, string strWorkingDir)
+        public static List<string> CmdCallSilient(string command, string strWorkingDir)
         {
             List<string> strCheckList = new List<string>();
             List<string> strOutList = new List<string>();
@@ -134,7 +134,7 @@ namespace ThreadTool
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = "cmd.exe";
             startInfo.WorkingDirectory = strWorkingDir;
-            startInfo.Arguments = "/c "+ p;
+            startInfo.Arguments = "/c "+ command;
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardInput = false;
             startInfo.RedirectStandardOutput = true;
@@ -157,7 +157,7 @@ namespace ThreadTool
                     {
                         line = stream.ReadLine();
                     }
-                    catch(OutOfMemoryException err)
+                    catch(OutOfMemoryException)
                     {
                         break;
                     }
@@ -181,7 +181,7 @@ namespace ThreadTool
                     }
                 }
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             finally
@@ -193,7 +193,7 @@ namespace ThreadTool
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)] //禁止内联
-        public static List<string> CmdCall(string p, string strWorkingDir)
+        public static List<string> CmdCall(string command, string strWorkingDir)
         {
             List<string> strCheckList = new List<string>();
             List<string> strOutList = new List<string>();
@@ -201,7 +201,7 @@ namespace ThreadTool
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = "cmd.exe";
             startInfo.WorkingDirectory = strWorkingDir;
-            startInfo.Arguments = "/c " + p;
+            startInfo.Arguments = "/c " + command;
             startInfo.UseShellExecute = false;           
             startInfo.CreateNoWindow = false;
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
@@ -211,7 +211,7 @@ namespace ThreadTool
             {
                 process.Start();
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             finally
@@ -226,7 +226,6 @@ namespace ThreadTool
         [MethodImpl(MethodImplOptions.NoInlining)] //禁止内联
         public static Process GetProcess(string threadName)
         {
-            bool bExistProcess = false;
             System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
 
             foreach (System.Diagnostics.Process process in processes)
@@ -234,7 +233,6 @@ namespace ThreadTool
                 Console.WriteLine(process.MainWindowTitle.ToLower());
                 if (process.MainWindowTitle.ToLower().Contains(threadName.ToLower()))
                 {
-                    bExistProcess = true;
                     return process;
                 }
             }
