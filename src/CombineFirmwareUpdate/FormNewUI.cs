@@ -28,9 +28,9 @@ namespace CombineFirmwareUpdate
         private int[] PerListMouse = new int[4];
 
         private string strNoneText = "Disconnected";
-        private string strDongleUpdataText2 = "connected, with FW vxx onboard.";
-        private string strDongleUpdataText3 = "Please update FW.";
-        private string strDongleUpdataText4 = "Update Complete";
+        private string strConnectedText = "connected, with FW vxx onboard.";
+        private string strPleaseUpdateText = "Please update FW.";
+        private string strUpToDateText = "Update Complete";
         private string strUpdatingText = "Updating...please wait";
         private string strUpdateCompleteText = "Update Complete.";
 
@@ -39,7 +39,7 @@ namespace CombineFirmwareUpdate
         private string hidDeviceVIDMouse = "";
         private string hidDevicePIDMouse = "";
         private string strFwVerMouse = "";
-        private int hidDeviceMouseMCUReceiverCount = 1;
+        private int hidDeviceMouseMCUCount = 1;
 
         private string hidDeviceVID4KReceiver = "";
         private string hidDevicePID4KReceiver = "";
@@ -51,7 +51,7 @@ namespace CombineFirmwareUpdate
         private string strFwVerReceiver = "";
         private int hidDeviceReceiverCount = 1;
 
-        private HidDeviceControl.FeatureReportSender criTool = new HidDeviceControl.FeatureReportSender();
+        private HidDeviceControl.FeatureReportSender reportSender = new HidDeviceControl.FeatureReportSender();
 
         private string strConfigFold = AppDomain.CurrentDomain.BaseDirectory + "Config\\";
 
@@ -92,11 +92,11 @@ namespace CombineFirmwareUpdate
         /// Adds a display name only for language codes that have a section in the language data.
         /// Codes other than EN, CN, JP and KR add nothing.
         /// </summary>
-        public void AddLanguageItem(string contry)
+        public void AddLanguageItem(string language)
         {
-            if (Lang.IniLanguageData.IsExistLanguageSection(contry))
+            if (Lang.IniLanguageData.IsExistLanguageSection(language))
             {
-                switch(contry)
+                switch(language)
                 {
                     case "EN":
                         comboxLanguage.Items.Add("English");
@@ -118,26 +118,26 @@ namespace CombineFirmwareUpdate
 
         public void GetVIDPIDByUpdateName(string updaterName, ref string vid, ref string pid,ref string fw,ref string deviceName,ref int mcuCount)
         {
-            string[] paths = updaterName.Split(' ');
+            string[] tokens = updaterName.Split(' ');
 
             int index = 0;
-            foreach (string item in paths)
+            foreach (string item in tokens)
             {
                 if (item.Contains("Ate"))
                 {
                     // Steps index back to the version token. The "+= 2" below then lands one past
                     // the "Ate" token, so the VID and PID offsets are counted from there.
-                    fw = paths[--index];
+                    fw = tokens[--index];
 
                     index += 2;
 
-                    vid = paths[index];
-                    pid = paths[index+1];
+                    vid = tokens[index];
+                    pid = tokens[index+1];
                     try
                     {
                         // The count token is optional. A non-numeric token such as "2.exe", or a
                         // missing one, falls back to a single MCU.
-                        mcuCount = Convert.ToInt32(paths[index + 2], 10);
+                        mcuCount = Convert.ToInt32(tokens[index + 2], 10);
                     }
                     catch (Exception)
                     {
@@ -146,7 +146,7 @@ namespace CombineFirmwareUpdate
 
                     // index now points at the VID, so index - 3 is the token two places before
                     // "Ate".
-                    deviceName = paths[index - 3];
+                    deviceName = tokens[index - 3];
                     break;
 
                 }
@@ -176,16 +176,16 @@ namespace CombineFirmwareUpdate
             String strExternalPanel = Lang.IniLanguageData.myIniData[theme]["ExternalPanel"];
             string strProgressBarRadius = Lang.IniLanguageData.myIniData[theme]["ProgressBarRadius"];
 
-            var tmp1 = Lang.IniLanguageData.getInstance().strColor.Split(',')[0];
-            var tmp2 = Lang.IniLanguageData.getInstance().strColor.Split(',')[1];
-            var tmp3 = Lang.IniLanguageData.getInstance().strColor.Split(',')[2];
+            var red = Lang.IniLanguageData.getInstance().strColor.Split(',')[0];
+            var green = Lang.IniLanguageData.getInstance().strColor.Split(',')[1];
+            var blue = Lang.IniLanguageData.getInstance().strColor.Split(',')[2];
 
-            colorMain = Color.FromArgb(Convert.ToInt32(tmp1), Convert.ToInt32(tmp2), Convert.ToInt32(tmp3));
-            var tmp1_ = colorHover.Split(',')[0];
-            var tmp2_ = colorHover.Split(',')[1];
-            var tmp3_ = colorHover.Split(',')[2];
+            colorMain = Color.FromArgb(Convert.ToInt32(red), Convert.ToInt32(green), Convert.ToInt32(blue));
+            var hoverRed = colorHover.Split(',')[0];
+            var hoverGreen = colorHover.Split(',')[1];
+            var hoverBlue = colorHover.Split(',')[2];
 
-            colorMainHover = Color.FromArgb(Convert.ToInt32(tmp1_), Convert.ToInt32(tmp2_), Convert.ToInt32(tmp3_));
+            colorMainHover = Color.FromArgb(Convert.ToInt32(hoverRed), Convert.ToInt32(hoverGreen), Convert.ToInt32(hoverBlue));
             comboxLanguage.RectColor = colorMain;
             comboxLanguage.ItemRectColor = colorMain;
             comboxLanguage.ItemSelectBackColor = colorMain;
@@ -285,7 +285,7 @@ namespace CombineFirmwareUpdate
                     string vid = "";
                     string pid = "";
                     string deviceName = "";
-                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVerMouse, ref deviceName, ref hidDeviceMouseMCUReceiverCount);
+                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVerMouse, ref deviceName, ref hidDeviceMouseMCUCount);
 
                     Lang.IniLanguageData.myIniData["Device"]["VID"] = vid;
                     Lang.IniLanguageData.myIniData["Device"]["PID"] = pid;
@@ -358,18 +358,18 @@ namespace CombineFirmwareUpdate
 
                 var items = Lang.IniLanguageData.getInstance().strUpdaterMouse.Split(' ');
                 string fwVer = "";
-                string tmp = "";
+                string prefix = "";
                 foreach(var item in items)
                 {
                     if(item.Contains("00."))
                     {
                         fwVer = item;
-                        this.Text = tmp + this.Text + fwVer.Split('.')[2];
+                        this.Text = prefix + this.Text + fwVer.Split('.')[2];
                         lbTitle.Text = items[1] + " FW Updater v" + fwVer.Split('.')[2];
                         break;
                     }
-                    tmp += item;
-                    tmp += " ";
+                    prefix += item;
+                    prefix += " ";
                 }
             }
             else
@@ -561,7 +561,7 @@ namespace CombineFirmwareUpdate
             {
                 targetFw = strFwVerMouse;
                 targetDeviceName = Lang.IniLanguageData.getInstance().strTitleMouse.Replace("升级", "").Replace("Update", "").Trim();
-                mcuCount = hidDeviceMouseMCUReceiverCount;
+                mcuCount = hidDeviceMouseMCUCount;
                 // The progress slot arrays are reallocated here, so the per-MCU averaging always
                 // matches the current mcuCount. This also drops the slot values from any earlier
                 // run.
@@ -676,15 +676,15 @@ namespace CombineFirmwareUpdate
                     {
                         if (!theme.Contains("MELRADEX"))
                         {
-                            label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw.Split('.')[2]);
+                            label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw.Split('.')[2]);
                             if (bUpdateResultText)
-                                label.Parent.Controls["lbResult"].Text = strDongleUpdataText4 ?? "";
+                                label.Parent.Controls["lbResult"].Text = strUpToDateText ?? "";
                         }
                         else
                         {
-                            label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw.Split('.')[2]);
+                            label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw.Split('.')[2]);
                             if (bUpdateResultText)
-                                label.Parent.Controls["lbResult"].Text = strDongleUpdataText4 ?? "";
+                                label.Parent.Controls["lbResult"].Text = strUpToDateText ?? "";
                         }
                         label.Parent.Controls["btnUpdater"].Enabled = false;
                         label.Parent.Controls["lbPer"].Visible = false;
@@ -697,15 +697,15 @@ namespace CombineFirmwareUpdate
                         {
                             if (!theme.Contains("MELRADEX"))
                             {
-                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw.Split('.')[2]);
+                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw.Split('.')[2]);
                                 if (bUpdateResultText)
-                                    label.Parent.Controls["lbResult"].Text = strDongleUpdataText3 ?? "";
+                                    label.Parent.Controls["lbResult"].Text = strPleaseUpdateText ?? "";
                             } 
                             else
                             {
-                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw.Split('.')[2]);
+                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw.Split('.')[2]);
                                 if (bUpdateResultText)
-                                    label.Parent.Controls["lbResult"].Text = strDongleUpdataText3 ?? "";
+                                    label.Parent.Controls["lbResult"].Text = strPleaseUpdateText ?? "";
                             }
                             label.Parent.Controls["btnUpdater"].Enabled = true;
                             label.Parent.Controls["lbPer"].Visible = true;
@@ -717,15 +717,15 @@ namespace CombineFirmwareUpdate
                         {
                             if (!theme.Contains("MELRADEX"))
                             {
-                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw);
+                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw);
                                 if (bUpdateResultText)
-                                    label.Parent.Controls["lbResult"].Text = strDongleUpdataText3 ?? "";
+                                    label.Parent.Controls["lbResult"].Text = strPleaseUpdateText ?? "";
                             } 
                             else
                             {
-                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strDongleUpdataText2.Replace("xx", fw);
+                                label.Parent.Controls["lbUpdateMsg"].Text = targetDeviceName + " " + strConnectedText.Replace("xx", fw);
                                 if (bUpdateResultText)
-                                    label.Parent.Controls["lbResult"].Text = strDongleUpdataText3 ?? "";
+                                    label.Parent.Controls["lbResult"].Text = strPleaseUpdateText ?? "";
                             }    
                             
                             label.Parent.Controls["btnUpdater"].Enabled = true;
@@ -851,10 +851,10 @@ namespace CombineFirmwareUpdate
 
         private void GetFWVer_Click(object sender, EventArgs e)
         {
-            UIMarkLabel tmp = sender as UIMarkLabel;
+            UIMarkLabel label = sender as UIMarkLabel;
             string strFw = "";
             bool isUpdate = false;
-            bool bRet = GetFw(tmp, ref strFw, ref isUpdate, true,true);
+            bool bRet = GetFw(label, ref strFw, ref isUpdate, true,true);
         }
 
         /// <summary>
@@ -874,9 +874,9 @@ namespace CombineFirmwareUpdate
             ucPairItem8KDongleAndMouse.btnPair.Click += BtnPair_Click;
             ucPairItem8KDongleAndMouse.btnPair.Enabled = false;
 
-            bool updaterMsgNeedUpdate = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
-            bool updaterMsgNeedUpdate2 = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
-            if (updaterMsgNeedUpdate && updaterMsgNeedUpdate2)
+            bool mouseMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
+            bool dongleMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
+            if (mouseMsgHasDigit && dongleMsgHasDigit)
             {
                 ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
@@ -892,7 +892,7 @@ namespace CombineFirmwareUpdate
         }
 
         /// <summary>
-        /// Pairs the mouse with the 4K dongle. It reads a 4-byte ID from the mouse (buff[7..10])
+        /// Pairs the mouse with the 4K dongle. It reads a 4-byte ID from the mouse (response[7..10])
         /// and writes it to the dongle with receiver device ID 1. It then resets the dongle and
         /// waits for it to enumerate again. Both devices must be found first, otherwise nothing
         /// changes.
@@ -925,41 +925,41 @@ namespace CombineFirmwareUpdate
             // DoEvents lets the "please wait" text paint before the blocking HID exchanges below.
             System.Windows.Forms.Application.DoEvents();
 
-            byte[] readBuff = new byte[targetDevMouse.GetMaxFeatureReportLength()];
+            byte[] request = new byte[targetDevMouse.GetMaxFeatureReportLength()];
             bool returnResult = false;
-            byte[] buff = new byte[targetDevMouse.GetMaxFeatureReportLength()];
+            byte[] response = new byte[targetDevMouse.GetMaxFeatureReportLength()];
             int timeout = 200;
 
-            readBuff[3] = 0x00; // DEV_ID
-            readBuff[4] = 0x04;
-            readBuff[6] = 0x8A;
-            returnResult = criTool.SendCommand(targetDevMouse, readBuff, buff, "SetFeature", 3, timeout, 3, false);
+            request[3] = 0x00; // DEV_ID
+            request[4] = 0x04;
+            request[6] = 0x8A;
+            returnResult = reportSender.SendCommand(targetDevMouse, request, response, "SetFeature", 3, timeout, 3, false);
 
             // If the mouse read fails, the wait text is cleared and the buttons are restored, so
             // pairing can be tried again.
             if(returnResult)
             {
 
-                string strID = buff[7].ToString("X2") + ":"
-                    + buff[8].ToString("X2") + ":"
-                    + buff[9].ToString("X2") + ":"
-                    + buff[10].ToString("X2");
+                string strID = response[7].ToString("X2") + ":"
+                    + response[8].ToString("X2") + ":"
+                    + response[9].ToString("X2") + ":"
+                    + response[10].ToString("X2");
 
-                Array.Clear(readBuff, 0, readBuff.Length);
-                readBuff[3] = 0x01;     //RX dev id
-                readBuff[4] = 0x04;
-                readBuff[6] = 0x0A;
+                Array.Clear(request, 0, request.Length);
+                request[3] = 0x01;     //RX dev id
+                request[4] = 0x04;
+                request[6] = 0x0A;
                 // Copies the four ID bytes from the mouse reply into the same positions of the
                 // dongle command.
                 for (int i = 0; i < 4; i++)
                 {
-                    readBuff[7 + i] = buff[7 + i];
+                    request[7 + i] = response[7 + i];
                 }
-                Array.Clear(buff, 0, buff.Length);
+                Array.Clear(response, 0, response.Length);
                 // SpinUntil with a predicate that is always false simply waits the full 50 ms
                 // between commands.
                 SpinWait.SpinUntil(() => false, 50);
-                bool isIDWritten = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 3, timeout, 3, false);
+                bool isIDWritten = reportSender.SendCommand(target4KDongle, request, response, "SetFeature", 3, timeout, 3, false);
 
                 // While this is false, OnDeviceNotifyEvent ignores plug events, so the dongle's
                 // reset and re-enumeration do not trigger a panel refresh in the middle of
@@ -969,14 +969,14 @@ namespace CombineFirmwareUpdate
                 SpinWait.SpinUntil(() => false, 50);
 
 
-                Array.Clear(readBuff, 0, readBuff.Length);
-                Array.Clear(buff, 0, readBuff.Length);
-                readBuff[3] = 0x01;     //RX dev id
-                readBuff[4] = 0x02;
-                readBuff[7] = 0xC0;     //CMD_RESET
+                Array.Clear(request, 0, request.Length);
+                Array.Clear(response, 0, request.Length);
+                request[3] = 0x01;     //RX dev id
+                request[4] = 0x02;
+                request[7] = 0xC0;     //CMD_RESET
                 // The reset makes the dongle disappear. The handle is cleared, and the loop below
                 // polls until it can be opened again.
-                returnResult = criTool.SendCommand(target4KDongle, readBuff, buff, "SetFeature", 1, timeout, 1, false);
+                returnResult = reportSender.SendCommand(target4KDongle, request, response, "SetFeature", 1, timeout, 1, false);
 
                 target4KDongle = null;
                 var sw = new Stopwatch();
@@ -1104,9 +1104,9 @@ namespace CombineFirmwareUpdate
                 DeviceArrive(e.Device.IdVendor.ToString("X4"), e.Device.IdProduct.ToString("X4"));
             }
 
-            bool updaterMsgNeedUpdate = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
-            bool updaterMsgNeedUpdate2 = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
-            if (updaterMsgNeedUpdate && updaterMsgNeedUpdate2)
+            bool mouseMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
+            bool dongleMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
+            if (mouseMsgHasDigit && dongleMsgHasDigit)
             {
                 ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
@@ -1714,9 +1714,9 @@ namespace CombineFirmwareUpdate
 
             // The pair button is enabled only when both the mouse and the 4K message lines contain
             // a digit. The version text supplies the digit in the connected cases built by GetFw.
-            bool updaterMsgNeedUpdate = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
-            bool updaterMsgNeedUpdate2 = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
-            if (updaterMsgNeedUpdate && updaterMsgNeedUpdate2)
+            bool mouseMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
+            bool dongleMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
+            if (mouseMsgHasDigit && dongleMsgHasDigit)
             {
                 ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
@@ -1952,9 +1952,9 @@ namespace CombineFirmwareUpdate
                 ucUpdateItem4KDongle.lbResult.Refresh();
             }
 
-            bool updaterMsgNeedUpdate = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
-            bool updaterMsgNeedUpdate2 = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
-            if (updaterMsgNeedUpdate && updaterMsgNeedUpdate2)
+            bool mouseMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItemMouse.lbUpdateMsg.Text, @"\d");
+            bool dongleMsgHasDigit = System.Text.RegularExpressions.Regex.IsMatch(ucUpdateItem4KDongle.lbUpdateMsg.Text, @"\d");
+            if (mouseMsgHasDigit && dongleMsgHasDigit)
             {
                 ucPairItem8KDongleAndMouse.btnPair.Enabled = true;
             }
@@ -2257,19 +2257,19 @@ namespace CombineFirmwareUpdate
             {
                 // Both buffers are sized to the device's feature report length. GetTargetDev only
                 // returns devices where that length is 65.
-                byte[] readBuff = new byte[targetDev.GetMaxFeatureReportLength()];
+                byte[] request = new byte[targetDev.GetMaxFeatureReportLength()];
                 bool returnResult = false;
-                byte[] buff = new byte[targetDev.GetMaxFeatureReportLength()];
+                byte[] response = new byte[targetDev.GetMaxFeatureReportLength()];
                 int timeout = 200;
 
-                readBuff[3] = deviceID; // DEV_ID
-                readBuff[4] = 0x03;
-                readBuff[6] = 0x81; // VERSION_INQUIRE
-                returnResult = criTool.SendCommand(targetDev, readBuff, buff, "SetFeature", 1, timeout, 3, false);
+                request[3] = deviceID; // DEV_ID
+                request[4] = 0x03;
+                request[6] = 0x81; // VERSION_INQUIRE
+                returnResult = reportSender.SendCommand(targetDev, request, response, "SetFeature", 1, timeout, 3, false);
                 string strData = "";
                 if (returnResult)
                 {
-                    strData = string.Format("{0:D2}.{1:D2}.{2:D2}.{3:D2}", buff[7], buff[8], buff[9], buff[10]);
+                    strData = string.Format("{0:D2}.{1:D2}.{2:D2}.{3:D2}", response[7], response[8], response[9], response[10]);
                 }
                 return strData;
             }
