@@ -442,9 +442,9 @@ namespace CombineFirmwareUpdate
             bool isUpdate = false;
             // Each panel is read once at start-up. The return values are not used, because GetFw
             // updates the panels itself.
-            bool isConncted = GetFw(ucUpdateItemMouse.btnGetFWVer, ref strFw, ref isUpdate);
-            isConncted = GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref strFw, ref isUpdate);
-            isConncted = GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref strFw, ref isUpdate);
+            GetFw(ucUpdateItemMouse.btnGetFWVer, ref strFw, ref isUpdate);
+            GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref strFw, ref isUpdate);
+            GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref strFw, ref isUpdate);
 
             ucUpdateItem1KReceiver.btnUpdater.Text = Lang.IniLanguageData.getInstance().strTitleReceiver;
             ucUpdateItem4KDongle.btnUpdater.Text = Lang.IniLanguageData.getInstance().strTitle4KReceiver;
@@ -854,7 +854,7 @@ namespace CombineFirmwareUpdate
             UIMarkLabel label = sender as UIMarkLabel;
             string strFw = "";
             bool isUpdate = false;
-            bool bRet = GetFw(label, ref strFw, ref isUpdate, true,true);
+            GetFw(label, ref strFw, ref isUpdate, true,true);
         }
 
         /// <summary>
@@ -863,7 +863,7 @@ namespace CombineFirmwareUpdate
         /// </summary>
         private void Form1_Load(object sender, EventArgs e)
         {
-            bool bt = ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
+            ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
             ResetLanguage();
 
             string strLogoFile = AppDomain.CurrentDomain.BaseDirectory + "Config\\logo.ico";
@@ -939,11 +939,6 @@ namespace CombineFirmwareUpdate
             // pairing can be tried again.
             if(returnResult)
             {
-
-                string strID = response[7].ToString("X2") + ":"
-                    + response[8].ToString("X2") + ":"
-                    + response[9].ToString("X2") + ":"
-                    + response[10].ToString("X2");
 
                 Array.Clear(request, 0, request.Length);
                 request[3] = 0x01;     //RX dev id
@@ -1053,7 +1048,7 @@ namespace CombineFirmwareUpdate
                     string fwVerMouse = "";
                     bool isMouseUpdateEnable = false;
                     ucUpdateItemMouse.lbResult.Text = "";
-                    bool bRet = GetFw(ucUpdateItemMouse.btnGetFWVer, ref fwVerMouse, ref isMouseUpdateEnable, true, true);
+                    GetFw(ucUpdateItemMouse.btnGetFWVer, ref fwVerMouse, ref isMouseUpdateEnable, true, true);
                 }
 
                 if (vid.ToUpper() == hidDeviceVID4KReceiver.ToUpper() && pid.ToUpper() == hidDevicePID4KReceiver.ToUpper())
@@ -1061,7 +1056,7 @@ namespace CombineFirmwareUpdate
                     string fwVer4KReceiver = "";
                     bool is4KDongleUpdateEnable = false;
                     ucUpdateItem4KDongle.lbResult.Text = "";
-                    bool bRet = GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref fwVer4KReceiver, ref is4KDongleUpdateEnable, true, true);
+                    GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref fwVer4KReceiver, ref is4KDongleUpdateEnable, true, true);
                 }
 
                 if (vid.ToUpper() == hidDeviceReceiverVID.ToUpper() && pid.ToUpper() == hidDeviceReceiverPID.ToUpper())
@@ -1069,7 +1064,7 @@ namespace CombineFirmwareUpdate
                     string fwVerReceiver = "";
                     bool isReceiverUpdateEnable = false;
                     ucUpdateItem1KReceiver.lbResult.Text = "";
-                    bool bRet = GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref fwVerReceiver, ref isReceiverUpdateEnable, true, true);
+                    GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref fwVerReceiver, ref isReceiverUpdateEnable, true, true);
                 }
 
             }));
@@ -1084,8 +1079,8 @@ namespace CombineFirmwareUpdate
             if (!isPairEnable)
                 return;
 
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", false, false);
-            if (bt)
+            bool isUpdaterRunning = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", false, false);
+            if (isUpdaterRunning)
                 return;
             if (e.EventType == EventType.DeviceArrival)
             {
@@ -1314,12 +1309,12 @@ namespace CombineFirmwareUpdate
         {
             string strFW = "";
             bool bNeedUpdate = false;
-            bool bRet = GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
+            GetFw(ucUpdateItem1KReceiver.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
             if (!bNeedUpdate)
                 return;
 
             ucUpdateItem1KReceiver.pgPanel.Visible = true;
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
+            ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
             ucUpdateItem1KReceiver.btnGetFWVer.Enabled = false;
             ucUpdateItem4KDongle.btnGetFWVer.Enabled = false;
             ucUpdateItemMouse.btnGetFWVer.Enabled = false;
@@ -1424,7 +1419,7 @@ namespace CombineFirmwareUpdate
         /// </summary>
         public void ReceiverThread()
         {
-            bool ret = CXVIUpdaterDLL.melradex_start_updater(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPerReceiver),
+            CXVIUpdaterDLL.melradex_start_updater(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPerReceiver),
                 new CXVIUpdaterDLL.ReportPassCallbackFn(ReportPassReceiver));
         }
 
@@ -1498,7 +1493,7 @@ namespace CombineFirmwareUpdate
             // The updater is unloaded on every exit path of the loop, whether it passed, stalled
             // or timed out.
             CXVIUpdaterDLL.melradex_unload_updater();
-            bool bRet = CXVIUpdaterDLL.melradex_get_result();
+            CXVIUpdaterDLL.melradex_get_result();
 
             // Every button disabled at the start of the run is re-enabled here. The pass branch
             // below then disables this panel's updater again, because the device is now current.
@@ -1620,7 +1615,7 @@ namespace CombineFirmwareUpdate
         /// </summary>
         public void MouseThread()
         {
-            bool ret = CXVIUpdaterDLL.melradex_start_updater_plus(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPerMouse),
+            CXVIUpdaterDLL.melradex_start_updater_plus(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPerMouse),
                 new CXVIUpdaterDLL.ReportPassCallbackFn(ReportPassMouse),
                 new CXVIUpdaterDLL.ReportPerMcuCallbackFn(ReportPerMcuMouse)
                 );
@@ -1659,7 +1654,7 @@ namespace CombineFirmwareUpdate
             }
 
             CXVIUpdaterDLL.melradex_unload_updater();
-            var bResult = CXVIUpdaterDLL.melradex_get_result();
+            CXVIUpdaterDLL.melradex_get_result();
 
 
             ucUpdateItem1KReceiver.btnGetFWVer.Enabled = true;
@@ -1730,12 +1725,12 @@ namespace CombineFirmwareUpdate
         {
             string strFW = "";
             bool bNeedUpdate = false;
-            bool bRet = GetFw(ucUpdateItemMouse.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
+            GetFw(ucUpdateItemMouse.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
             if (!bNeedUpdate)
                 return;
 
             ucUpdateItemMouse.pgPanel.Visible = true;
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
+            ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
             ucUpdateItem1KReceiver.btnGetFWVer.Enabled = false;
             ucUpdateItem4KDongle.btnGetFWVer.Enabled = false;
             ucUpdateItemMouse.btnGetFWVer.Enabled = false;
@@ -1899,7 +1894,7 @@ namespace CombineFirmwareUpdate
                 }
             }
             CXVIUpdaterDLL.melradex_unload_updater();
-            var bResult = CXVIUpdaterDLL.melradex_get_result();
+            CXVIUpdaterDLL.melradex_get_result();
 
 
             ucUpdateItem1KReceiver.btnGetFWVer.Enabled = true;
@@ -1966,7 +1961,7 @@ namespace CombineFirmwareUpdate
 
         public void _4KReceiverThread()
         {
-            bool ret = CXVIUpdaterDLL.melradex_start_updater_plus(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPer4KReceiver),
+            CXVIUpdaterDLL.melradex_start_updater_plus(new CXVIUpdaterDLL.ReportPercentCallbackFn(ReportPer4KReceiver),
                 new CXVIUpdaterDLL.ReportPassCallbackFn(ReportPass4KReceiver),
                 new CXVIUpdaterDLL.ReportPerMcuCallbackFn(ReportPerMcu4KReceiver)
                 );
@@ -1976,12 +1971,12 @@ namespace CombineFirmwareUpdate
         {
             string strFW = "";
             bool bNeedUpdate = false;
-            bool bRet = GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
+            GetFw(ucUpdateItem4KDongle.btnGetFWVer, ref strFW, ref bNeedUpdate, false, true);
             if (!bNeedUpdate)
                 return;
 
             ucUpdateItem4KDongle.pgPanel.Visible = true;
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
+            ThreadTool.ThreadUtils.ThreadExitis("DriverCore", true, false);
             ucUpdateItem1KReceiver.btnGetFWVer.Enabled = false;
             ucUpdateItem4KDongle.btnGetFWVer.Enabled = false;
             ucUpdateItemMouse.btnGetFWVer.Enabled = false;
@@ -2011,7 +2006,7 @@ namespace CombineFirmwareUpdate
 
         private void Initial_Click(object sender, EventArgs e)
         {
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
+            ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
         }
 
         /// <summary>
@@ -2022,7 +2017,7 @@ namespace CombineFirmwareUpdate
             nReceiverStatus |= 2;
             n4KReceiverStatus |= 2;
             nMouseStatus |= 2;
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
+            ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
@@ -2290,15 +2285,15 @@ namespace CombineFirmwareUpdate
         /// </summary>
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            bool bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", false, false);
-            if (bt)
+            bool isUpdaterRunning = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", false, false);
+            if (isUpdaterRunning)
             {
                 if (Lang.IniLanguageData.getInstance().strLanguage == "EN")
                 {
                     DialogResult mr = MessageBox.Show("close the app anyway?", "Tips", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                     if (mr == DialogResult.OK)
                     {
-                        bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
+                        ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
                     }
                     else
                     {
@@ -2310,7 +2305,7 @@ namespace CombineFirmwareUpdate
                     DialogResult mr = MessageBox.Show("关闭软件?", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                     if (mr == DialogResult.OK)
                     {
-                        bt = ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
+                        ThreadTool.ThreadUtils.ThreadExitis("FirmwareUpdate", true, false);
                     }
                     else
                     {
