@@ -71,8 +71,8 @@ namespace Utils
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] public void ReadHidData()
         {
-            HidStream ntcStream;
-            if (hDeviceNTF.TryOpen(out ntcStream))
+            HidStream ntfStream;
+            if (hDeviceNTF.TryOpen(out ntfStream))
             {
                 IAsyncResult ar = null;
 
@@ -84,7 +84,7 @@ namespace Utils
                 }
 
                 byte[] readBuffer = new byte[hDeviceNTF.GetMaxInputReportLength()];
-                ntcStream.ReadTimeout = System.Threading.Timeout.Infinite;
+                ntfStream.ReadTimeout = System.Threading.Timeout.Infinite;
 
                 while (true)
                 {
@@ -99,13 +99,13 @@ namespace Utils
                         // previous result has been consumed by EndRead.
                         if (ar == null)
                         {
-                            ar = ntcStream.BeginRead(readBuffer, 0, readBuffer.Length, null, null);
+                            ar = ntfStream.BeginRead(readBuffer, 0, readBuffer.Length, null, null);
                         }
                         if (ar != null)
                         {
                             if (ar.IsCompleted)
                             {
-                                int bytesRead = ntcStream.EndRead(ar);
+                                int bytesRead = ntfStream.EndRead(ar);
                                 ar = null;
 
                                 if (bytesRead > 0)
@@ -128,7 +128,7 @@ namespace Utils
                     }
                 }
                 // Closing the stream also ends a read still pending.
-                ntcStream.Close();
+                ntfStream.Close();
             }
             ReadDataFromDevice_TerminatedFlag = true;
         }
@@ -1308,7 +1308,7 @@ namespace Utils
                 }
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] private void DelayedRetry(byte[] buf, byte[] lod_buf, int times)
+        [MethodImpl(MethodImplOptions.NoInlining)] private void DelayedRetry(byte[] buf, byte[] lod_buf, int delayMs)
         {
             // Retry pattern with a caller-chosen delay before a resend on a status above 0xA1; the
             // delays around the polls still use nDelaymsBetweenSetGet.
@@ -1318,7 +1318,7 @@ namespace Utils
                 {
                     if (lod_buf[1] > 0xA1)
                     {
-                        System.Threading.SpinWait.SpinUntil(() => false, times);
+                        System.Threading.SpinWait.SpinUntil(() => false, delayMs);
                         Array.Clear(lod_buf, 0, lod_buf.Length);
                         SetReport(buf, nCmdLength);
                         System.Threading.SpinWait.SpinUntil(() => false, nDelaymsBetweenSetGet);

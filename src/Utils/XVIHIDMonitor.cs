@@ -58,7 +58,7 @@ namespace Utils
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void onDevListChanged(object e, DeviceListChangedEventArgs o)
+        private void onDevListChanged(object sender, DeviceListChangedEventArgs e)
         {
             Dictionary<string, HidDevice> currentHid = hidDeviceList.GetHidDevices().ToDictionary(x => x.DevicePath, x => x);
 
@@ -164,8 +164,8 @@ namespace Utils
                 {
                     // Paths carrying this service UUID come from Bluetooth HID devices and are
                     // skipped, so only USB-attached devices go into the map.
-                    bool rejectedMac = dev.DevicePath.Contains("00001812-0000-1000-8000-00805f9b34fb");
-                    if (rejectedMac)
+                    bool isBluetooth = dev.DevicePath.Contains("00001812-0000-1000-8000-00805f9b34fb");
+                    if (isBluetooth)
                     {
                         continue;
                     }
