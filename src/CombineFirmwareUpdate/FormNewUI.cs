@@ -44,12 +44,12 @@ namespace CombineFirmwareUpdate
         private string hidDeviceVID4KReceiver = "";
         private string hidDevicePID4KReceiver = "";
         private string strFwVer4KReceiver = "";
-        private int hidDevice4KReceiverCount = 1;
+        private int hidDevice4KReceiverMCUCount = 1;
 
         private string hidDeviceReceiverVID = "";
         private string hidDeviceReceiverPID = "";
         private string strFwVerReceiver = "";
-        private int hidDeviceReceiverCount = 1;
+        private int hidDeviceReceiverMCUCount = 1;
 
         private HidDeviceControl.FeatureReportSender reportSender = new HidDeviceControl.FeatureReportSender();
 
@@ -308,7 +308,7 @@ namespace CombineFirmwareUpdate
                     string vid = "";
                     string pid = "";
                     string deviceName = "";
-                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVer4KReceiver, ref deviceName, ref hidDevice4KReceiverCount);
+                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVer4KReceiver, ref deviceName, ref hidDevice4KReceiverMCUCount);
 
                     Lang.IniLanguageData.myIniData["4KReceiver"]["VID"] = vid;
                     Lang.IniLanguageData.myIniData["4KReceiver"]["PID"] = pid;
@@ -331,7 +331,7 @@ namespace CombineFirmwareUpdate
                     string vid = "";
                     string pid = "";
                     string deviceName = "";
-                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVerReceiver, ref deviceName, ref hidDeviceReceiverCount);
+                    GetVIDPIDByUpdateName(file.Name, ref vid, ref pid, ref strFwVerReceiver, ref deviceName, ref hidDeviceReceiverMCUCount);
 
                     Lang.IniLanguageData.myIniData["1KReceiver"]["VID"] = vid;
                     Lang.IniLanguageData.myIniData["1KReceiver"]["PID"] = pid;
@@ -571,14 +571,14 @@ namespace CombineFirmwareUpdate
             {
                 targetFw = strFwVer4KReceiver;
                 targetDeviceName = Lang.IniLanguageData.getInstance().strTitle4KReceiver.Replace("升级", "").Replace("Update", "").Trim();
-                mcuCount = hidDevice4KReceiverCount;
+                mcuCount = hidDevice4KReceiverMCUCount;
                 PerList4KReceiver = new int[mcuCount * 2];
             }
             if (parent.Name.Contains("1K"))
             {
                 targetFw = strFwVerReceiver;
                 targetDeviceName = Lang.IniLanguageData.getInstance().strTitleReceiver.Replace("升级", "").Replace("Update", "").Trim();
-                mcuCount = hidDeviceReceiverCount;
+                mcuCount = hidDeviceReceiverMCUCount;
             }
 
             var deviceVID = VID.ToUpper();
